@@ -20,8 +20,7 @@ public class PrivateRoomServiceTests
     [Fact]
     public async Task CreatesRoomWithCustomId()
     {
-        var room = await service.CreateRoom(7, "lobby");
-        Assert.Equal("lobby", room.customId);
+        Assert.Equal("lobby", (await service.CreateRoom(7, "lobby")).customId);
     }
 
     [Fact]
